@@ -657,7 +657,7 @@ public partial class Export : BasePage
                 Response.ContentType = "application/ms-excel";
                 Response.AddHeader("Content-Disposition",
                     "attachment; filename=" + filename);
-                Response.TransmitFile("~/Templates/" + filename);
+                Response.TransmitFile(Server.MapPath("~/Templates/" + filename));
                 Response.End();
             }
         }
