@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ADODB
 {
-    public enum CursorLocationEnum { adUseServer = 2, adUseClient = 3 }
+    public enum CursorLocationEnum { adUseClient = 3 }
     public enum CursorTypeEnum { adOpenStatic = 3 }
     public enum LockTypeEnum { adLockOptimistic = 3 }
     public enum FieldAttributeEnum { adFldUnspecified = -1, adFldIsNullable = 32 }

@@ -9,7 +9,7 @@ using NPOI.SS.Util;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlPlatform { xlMacintosh = 1, xlWindows = 2, xlMSDOS = 3 }
+    public enum XlPlatform { xlWindows = 2 }
 
     public class ApplicationClass
     {
