@@ -35,10 +35,11 @@ namespace Jalsano.TDS.BusinessLayer
         {
             List<T> list = new List<T>();
             DataTable table = GetTable(sql, values);
+            PropertyInfo[] properties = typeof(T).GetProperties();
             foreach (DataRow row in table.Rows)
             {
                 T item = new T();
-                foreach (PropertyInfo property in typeof(T).GetProperties())
+                foreach (PropertyInfo property in properties)
                 {
                     object value = table.Columns.Contains(property.Name) ? row[property.Name] : DBNull.Value;
                     if (property.PropertyType == typeof(string))
