@@ -271,6 +271,21 @@ public class ExportTests
     }
 
     [Fact]
+    public void ExportForm24And26_ChallansOfAQuarterWithoutDeductionsLandOnTheChallanSheet()
+    {
+        SiteHost site = Site();
+        site.License(2019, Access.EnableForm24, Access.EnableForm26);
+        Sql("INSERT INTO challan (BranchID, FormType, Quarter, ChallanSerialNo, BankBsrCode, BankChallanNumber, ChallanPaidDate, " +
+            "TotalChallanAmount) VALUES (1, 1, 3, '1', '0510308', '00042', '2019-10-07', 1000), (1, 2, 3, '1', '0510308', '00043', '2019-10-07', 1000)");
+        foreach (string form in new[] { "24", "26" })
+        {
+            IWorkbook workbook = ZipEntry(Post(site, form == "24" ? "1" : "2", "3", "btnExport").Body, "TDSForm" + form + "Q3_1.xls");
+            Assert.Empty(Row(workbook, "Deduction Details", 3));
+            Assert.Contains("0510308", Row(workbook, "Challan Details", 3));
+        }
+    }
+
+    [Fact]
     public void Export_AlertsWhenThereIsNothingToExport()
     {
         SiteHost site = Site();
@@ -312,14 +327,20 @@ public class ExportTests
     public void Blank_TemplateFollowsYearQuarterAndCustID()
     {
         SiteHost site = Site();
-        site.License(2019, Access.EnableForm26, Access.EnableForm27, Access.EnableImportExport);
+        site.License(2019, Access.EnableForm26, Access.EnableForm27, Access.EnableForm27E, Access.EnableImportExport);
         Assert.Contains("filename=TDSForm26_2019.xls", Post(site, "2", "2", "btnBlank").Headers);
         Assert.Contains("filename=TDSForm26_2017.xls", Post(site, "2", "1", "btnBlank").Headers);
         Assert.Contains("filename=TDSForm27R_2019.xls", Post(site, "3", "2", "btnBlank", true).Headers);
+        Assert.Contains("filename=TDSForm27E_2013.xls", Post(site, "7", "1", "btnBlank").Headers);
 
         site = Site("2012");
-        site.License(2012, Access.EnableForm24);
+        site.License(2012, Access.EnableForm24, Access.EnableForm26, Access.EnableImportExport);
         Assert.Contains("filename=TDSForm24.xls", Post(site, "1", "1", "btnBlank").Headers);
+        Assert.Contains("filename=TDSForm26R.xls", Post(site, "2", "1", "btnBlank", true).Headers);
+
+        site = Site("2016");
+        site.License(2016, Access.EnableForm27, Access.EnableImportExport);
+        Assert.Contains("filename=TDSForm27R_2013.xls", Post(site, "3", "1", "btnBlank", true).Headers);
     }
 
     #endregion

@@ -27,7 +27,7 @@ public partial class Export : BasePage
 
     private List<string> excelCreated = new List<string>();
     private int _financialYear = 0;
-    private static bool _hasRecords;
+    private bool _hasRecords;
     #endregion
 
     #region Events
@@ -201,6 +201,10 @@ public partial class Export : BasePage
                             DataTable currDDTable = dtDeductionRange.CopyToDataTable<DataRow>();
                             ds1.Tables.Add(currDDTable);
                         }
+                        else
+                        {
+                            ds1.Tables.Add(dtDedTable.Clone());
+                        }
                         IEnumerable<DataRow> dtChallanRange = dtChallan.AsEnumerable().Skip(take).Take(Common.ConvertToInt(maxExcelRecCount));
                         if ((dtChallanRange.Count()) > 0)
                         {
@@ -307,6 +311,10 @@ public partial class Export : BasePage
                         {
                             DataTable currDDTable = dtDeductionRange.CopyToDataTable<DataRow>();
                             ds1.Tables.Add(currDDTable);
+                        }
+                        else
+                        {
+                            ds1.Tables.Add(dtDedTable.Clone());
                         }
                         IEnumerable<DataRow> dtChallanRange = dtChallan.AsEnumerable().Skip(take).Take(Common.ConvertToInt(maxExcelRecCount));
                         if ((dtChallanRange.Count()) > 0)
@@ -592,7 +600,7 @@ public partial class Export : BasePage
                     }
                     else
                     {
-                        filename = (Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2016) ? "TDSForm26R_2013.xls" : "TDSForm26R_2017.xls";
+                        filename = Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2012 ? "TDSForm26R.xls" : ((Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2016) ? "TDSForm26R_2013.xls" : "TDSForm26R_2017.xls");
 
                     }
                 }
@@ -617,7 +625,7 @@ public partial class Export : BasePage
                     }
                     else
                     {
-                        filename = (Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2016) ? "TDSForm27R.xls" : "TDSForm27R_2018.xls";
+                        filename = Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2012 ? "TDSForm27R.xls" : ((Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2016) ? "TDSForm27R_2013.xls" : "TDSForm27R_2018.xls");
                     }
                 }
                 else
@@ -640,11 +648,11 @@ public partial class Export : BasePage
             case "7":
                 if (chkCustID.Checked == true && chkCustID.Visible == true)
                 {
-                    filename = "TDSForm27ER.xls";
+                    filename = Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2012 ? "TDSForm27ER.xls" : "TDSForm27ER_2013.xls";
                 }
                 else
                 {
-                    filename = "TDSForm27E.xls";
+                    filename = Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2012 ? "TDSForm27E.xls" : "TDSForm27E_2013.xls";
                 }
                 break;
         }
