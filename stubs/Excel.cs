@@ -67,6 +67,15 @@ namespace Microsoft.Office.Interop.Excel
                 _workbook.Write(stream);
             }
         }
+
+        public void Close(object SaveChanges, object Filename, object RouteWorkbook)
+        {
+            if (Convert.ToBoolean(SaveChanges))
+            {
+                Save();
+            }
+            _workbook = null;
+        }
     }
 
     public class _Worksheet

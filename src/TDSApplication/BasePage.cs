@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Runtime.InteropServices;
 using System.Web.UI;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -21,9 +22,10 @@ public class BasePage : Page
     {
         string[] rangeList = ranges.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
         Excel.ApplicationClass excel = new Excel.ApplicationClass();
+        Excel._Workbook workbook = null;
         try
         {
-            Excel._Workbook workbook = excel.Workbooks.Open(path,
+            workbook = excel.Workbooks.Open(path,
                                             0, false, 5, "", "", true, Excel.XlPlatform.xlWindows,
                                             "\t", false, false, 0, true, 1, 0);
             for (int i = 0; i < data.Tables.Count && i < rangeList.Length; i++)
@@ -45,7 +47,15 @@ public class BasePage : Page
         }
         finally
         {
+            // Excel lives on while a workbook is open or a COM object holds it (stubs/Excel.cs holds none)
+            if (workbook != null) workbook.Close(false, Type.Missing, Type.Missing);
+            if (workbook != null && Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
             excel.Quit();
+            if (Marshal.IsComObject(excel)) Marshal.ReleaseComObject(excel);
+            workbook = null;
+            excel = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }
