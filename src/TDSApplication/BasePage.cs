@@ -48,8 +48,11 @@ public class BasePage : Page
         finally
         {
             // Excel lives on while a workbook is open or a COM object holds it (stubs/Excel.cs holds none)
-            if (workbook != null) workbook.Close(false, Type.Missing, Type.Missing);
-            if (workbook != null && Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
+            if (workbook != null)
+            {
+                workbook.Close(false, Type.Missing, Type.Missing);
+                if (Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
+            }
             excel.Quit();
             if (Marshal.IsComObject(excel)) Marshal.ReleaseComObject(excel);
             workbook = null;
