@@ -111,8 +111,7 @@ public partial class Export : BasePage
             AccessControls[Access.EnableCheckerMaker])
         {
             UserRolesFacade userFacade = new UserRolesFacade();
-            UserRoles userRoles = new UserRoles();
-            userRoles = userFacade.GetLicences(SessionHelper.Current.AuthenticationService.AuthenticatedUser.UserID);
+            UserRoles userRoles = userFacade.GetLicences(SessionHelper.Current.AuthenticationService.AuthenticatedUser.UserID);
             if (!userRoles.Features.Any(item => item.FeatureName == Feature.ClientDataExport.ToString() &&
                 item.IsAssigned == true))
                 Response.Redirect("../Shared/Home.aspx");
@@ -132,11 +131,10 @@ public partial class Export : BasePage
 
         string templatesPath = Server.MapPath("..") + "\\Templates";
         string alpTemPath = Server.MapPath("~");
-        int brId = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);//used directly in the below function calls
+        int brId = SessionHelper.Current.SelectedBranchID;//used directly in the below function calls
         int FYear = Common.ConvertToInt(SessionHelper.Current.FinYear);
         string finYear = Common.ConvertToString(FYear) + "-" + Common.ConvertToString(FYear + 1).Substring(2);
-        string exportPath = "";
-        exportPath = alpTemPath + "\\UserFiles";
+        string exportPath = alpTemPath + "\\UserFiles";
         CreateFolder(exportPath);
 
         exportPath = exportPath + "\\" + finYear;
@@ -168,8 +166,7 @@ public partial class Export : BasePage
 
                 string excelFilePath = "";
                 FileInfo finfo = null;
-                ImportExportForm24 values = null;
-                values = new ImportExportFacade().ExportForm24(SessionHelper.Current.SelectedBranchID,
+                ImportExportForm24 values = new ImportExportFacade().ExportForm24(SessionHelper.Current.SelectedBranchID,
                         Convert.ToInt32(cmbForm.SelectedItem.Value),
                         Convert.ToInt32(cmbQuarter.SelectedItem.Value),
                         false);
@@ -195,7 +192,7 @@ public partial class Export : BasePage
                     for (int k = 1; k <= noOfExcelsToCreate; k++)
                     {
                         ds1 = new DataSet();
-                        IEnumerable<DataRow> dtDeductionRange = dtDedTable.AsEnumerable().Skip(take).Take(Common.ConvertToInt(maxExcelRecCount));
+                        IEnumerable<DataRow> dtDeductionRange = dtDedTable.AsEnumerable().Skip(take).Take(maxExcelRecCount);
                         if ((dtDeductionRange.Count()) > 0)
                         {
                             DataTable currDDTable = dtDeductionRange.CopyToDataTable<DataRow>();
@@ -205,7 +202,7 @@ public partial class Export : BasePage
                         {
                             ds1.Tables.Add(dtDedTable.Clone());
                         }
-                        IEnumerable<DataRow> dtChallanRange = dtChallan.AsEnumerable().Skip(take).Take(Common.ConvertToInt(maxExcelRecCount));
+                        IEnumerable<DataRow> dtChallanRange = dtChallan.AsEnumerable().Skip(take).Take(maxExcelRecCount);
                         if ((dtChallanRange.Count()) > 0)
                         {
                             DataTable currCHTable = dtChallanRange.CopyToDataTable<DataRow>();
@@ -222,7 +219,7 @@ public partial class Export : BasePage
                         {
                             copyFilePath = templatesPath + (Common.ConvertToInt(SessionHelper.Current.FinYear) <= 2012 ? "\\TDSForm24.xls" : "\\TDSForm24_2013.xls");
                         }
-                        take = take + Common.ConvertToInt(maxExcelRecCount);
+                        take = take + maxExcelRecCount;
                         excelFilePath = saveFilePath.Substring(0, saveFilePath.Length-4) + "_" + k + ".xls";
                         File.Copy(copyFilePath, excelFilePath, true);
                         finfo = new FileInfo(excelFilePath);
@@ -234,7 +231,6 @@ public partial class Export : BasePage
                         WriteExcel(ds1, excelFilePath, strRange, false/*hdrImg*/, string.Empty, false/*load only deductee tables*/);
                         excelCreated.Add(excelFilePath);
                     } 
-                    finfo = new FileInfo(excelFilePath);
                     if(File.Exists(exportPath + "\\" + "TDSForm24Q.zip"))
                     {
                         File.Delete(exportPath + "\\" + "TDSForm24Q.zip");
@@ -245,7 +241,7 @@ public partial class Export : BasePage
                     {
                         foreach (string excel in excelCreated)
                         {
-                            zip.AddFile(excel.ToString(), "");
+                            zip.AddFile(excel, "");
                         }
                         if (zip.Count > 0)
                         {
@@ -279,8 +275,7 @@ public partial class Export : BasePage
 
                 string excelFilePath1 = "";
                 FileInfo finfo1 = null;
-                ImportExportForm26 values1 = null;
-                values1 = new ImportExportFacade().ExportForm26(SessionHelper.Current.SelectedBranchID,
+                ImportExportForm26 values1 = new ImportExportFacade().ExportForm26(SessionHelper.Current.SelectedBranchID,
                         Convert.ToInt32(cmbForm.SelectedItem.Value),
                         Convert.ToInt32(cmbQuarter.SelectedItem.Value),
                         (SessionHelper.Current.IsMelbeRia == true ? !getZoroIndStatus : false));//For Form26  
@@ -306,7 +301,7 @@ public partial class Export : BasePage
                     for (int k = 1; k <= noOfExcelsToCreate; k++)
                     {
                         ds1 = new DataSet();
-                        IEnumerable<DataRow> dtDeductionRange = dtDedTable.AsEnumerable().Skip(take).Take(Common.ConvertToInt(maxExcelRecCount));
+                        IEnumerable<DataRow> dtDeductionRange = dtDedTable.AsEnumerable().Skip(take).Take(maxExcelRecCount);
                         if ((dtDeductionRange.Count()) > 0)
                         {
                             DataTable currDDTable = dtDeductionRange.CopyToDataTable<DataRow>();
@@ -316,7 +311,7 @@ public partial class Export : BasePage
                         {
                             ds1.Tables.Add(dtDedTable.Clone());
                         }
-                        IEnumerable<DataRow> dtChallanRange = dtChallan.AsEnumerable().Skip(take).Take(Common.ConvertToInt(maxExcelRecCount));
+                        IEnumerable<DataRow> dtChallanRange = dtChallan.AsEnumerable().Skip(take).Take(maxExcelRecCount);
                         if ((dtChallanRange.Count()) > 0)
                         {
                             DataTable currCHTable = dtChallanRange.CopyToDataTable<DataRow>();
@@ -349,7 +344,7 @@ public partial class Export : BasePage
 
                             }
                         }
-                        take = take + Common.ConvertToInt(maxExcelRecCount);
+                        take = take + maxExcelRecCount;
                         excelFilePath1 = saveFilePath.Substring(0, saveFilePath.Length - 4) + "_" + k + ".xls";
                         File.Copy(copyFilePath, excelFilePath1, true);
                         finfo1 = new FileInfo(excelFilePath1);
@@ -362,7 +357,6 @@ public partial class Export : BasePage
                         excelCreated.Add(excelFilePath1);
 
                     }
-                    finfo1 = new FileInfo(excelFilePath1);
                     if (File.Exists(exportPath + "\\" + "TDSForm26Q.zip"))
                     {
                         File.Delete(exportPath + "\\" + "TDSForm26Q.zip");
@@ -373,7 +367,7 @@ public partial class Export : BasePage
                     {
                         foreach (string excel in excelCreated)
                         {
-                            zip.AddFile(excel.ToString(), "");
+                            zip.AddFile(excel, "");
                         }
                         if (zip.Count > 0)
                         {
@@ -402,8 +396,7 @@ public partial class Export : BasePage
             #region Case 27
                 
             case 3:// Form27
-                ImportExportForm27 values2 = null;
-                values2 = new ImportExportFacade().ExportForm27(SessionHelper.Current.SelectedBranchID,
+                ImportExportForm27 values2 = new ImportExportFacade().ExportForm27(SessionHelper.Current.SelectedBranchID,
                         Convert.ToInt32(cmbForm.SelectedItem.Value),
                         Convert.ToInt32(cmbQuarter.SelectedItem.Value),
                         (SessionHelper.Current.IsMelbeRia == true ? !getZoroIndStatus : false));//For Form27
@@ -464,7 +457,7 @@ public partial class Export : BasePage
                 ds1 = salaryFacade.GetSalaryDetail(SessionHelper.Current.SelectedBranchID,
                                                         Convert.ToInt32(SessionHelper.Current.FinYear),
                                                         chkCustID.Checked == true ? 1 : 0);
-                _hasRecords = ds1.Tables[0].Rows.Count > 0 ? true : false;
+                _hasRecords = ds1.Tables[0].Rows.Count > 0;
                 if (_hasRecords)
                 {
                     sbHeaders.Append("Salary Details,4,0;");
@@ -503,7 +496,7 @@ public partial class Export : BasePage
             case 7:// Form27E
 
                 ImportExportForm27 collValues = new ImportExportFacade().ExportForm27(SessionHelper.Current.SelectedBranchID,
-                        Convert.ToInt32(4),
+                        4,
                         Convert.ToInt32(cmbQuarter.SelectedItem.Value),
                         (SessionHelper.Current.IsMelbeRia == true ? !getZoroIndStatus : false));//For Form27
                 dtDedTable = RemoveDeductionColumns(GetTableFromList(collValues.DeductionsForm27.GetType().GetGenericArguments()[0],
@@ -1261,8 +1254,7 @@ public partial class Export : BasePage
     public string SalaryFolder()
     {
         string alpTemPath = Server.MapPath("~");
-        string spFileName = "";
-        spFileName = alpTemPath + "\\UserFiles";
+        string spFileName = alpTemPath + "\\UserFiles";
         spFileName = spFileName + "\\" + SessionHelper.Current.FinYear + "-"
             + Jalsano.Framework.Common.ConvertToString(Convert.ToInt32(SessionHelper.Current.FinYear) + 1).Substring(2);
         spFileName = spFileName + "\\" + SessionHelper.Current.SelectedBranchID;
