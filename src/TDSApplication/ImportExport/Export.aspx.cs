@@ -123,18 +123,18 @@ public partial class Export : BasePage
     {
         bool getZoroIndStatus = new CompanyFacade().IsBranchZORO(SessionHelper.Current.SelectedBranchID);
         // create a start and stop watch
-        var wcfWatch = new System.Diagnostics.Stopwatch();
+        var exportWatch = new System.Diagnostics.Stopwatch();
 
         // begin timing
-        wcfWatch.Start();
+        exportWatch.Start();
         DataTable dtDedTable = null, dtChallan = null;
 
         string templatesPath = Server.MapPath("..") + "\\Templates";
-        string alpTemPath = Server.MapPath("~");
+        string rootPath = Server.MapPath("~");
         int brId = SessionHelper.Current.SelectedBranchID;//used directly in the below function calls
         int FYear = Common.ConvertToInt(SessionHelper.Current.FinYear);
         string finYear = Common.ConvertToString(FYear) + "-" + Common.ConvertToString(FYear + 1).Substring(2);
-        string exportPath = alpTemPath + "\\UserFiles";
+        string exportPath = rootPath + "\\UserFiles";
         CreateFolder(exportPath);
 
         exportPath = exportPath + "\\" + finYear;
@@ -675,12 +675,12 @@ public partial class Export : BasePage
 
     #region Methods
 
-    private Dictionary<int,string> GetList(DataTable ds)
+    private Dictionary<int,string> GetList(DataTable table)
 	{
 		Dictionary<int,string> internalField = new Dictionary<int,string>();
-		for (int i = 0; i < ds.Columns.Count; i++)
+		for (int i = 0; i < table.Columns.Count; i++)
 		{
-			internalField.Add(i, ds.Columns[i].DataType.Name);
+			internalField.Add(i, table.Columns[i].DataType.Name);
 		}
 
 		return internalField;
@@ -720,19 +720,19 @@ public partial class Export : BasePage
             }
         }
         PropertyInfo[] arrProps = type.GetProperties();
-        foreach (object T in list)
+        foreach (object item in list)
         {
             DataRow dataRow = dataTable.NewRow();
             foreach (PropertyInfo propInfo in arrProps)
             {
                 if (String.Compare(propInfo.Name, "SectionName") == 0)
                 {
-                    dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                    dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                     dataRow[propInfo.Name] = Convert.ToString(dataRow[propInfo.Name] + " ");
                 }
                 else if (String.Compare(propInfo.Name, "TaxDeductedDate") == 0)
                 {
-                    dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                    dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                     if (Common.ConvertToDateTime(dataRow[propInfo.Name]) == Common.DefaultDate)
                     {
                         dataRow[propInfo.Name] = DBNull.Value;
@@ -740,7 +740,7 @@ public partial class Export : BasePage
                 }
                 else if (String.Compare(propInfo.Name, "TCSCertDate") == 0)
                 {
-                    dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                    dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                     if (Common.ConvertToDateTime(dataRow[propInfo.Name]) == Common.DefaultDate)
                     {
                         dataRow[propInfo.Name] = DBNull.Value;
@@ -748,7 +748,7 @@ public partial class Export : BasePage
                 }
                 else if (String.Compare(propInfo.Name, "ChequeDate") == 0)
                 {
-                    dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                    dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                     if (Common.ConvertToDateTime(dataRow[propInfo.Name]) == Common.DefaultDate)
                     {
                         dataRow[propInfo.Name] = DBNull.Value;
@@ -756,7 +756,7 @@ public partial class Export : BasePage
                 }
                 else if (String.Compare(propInfo.Name, "ChallanSerialNo") == 0)
                 {
-                    dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                    dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                     if (Common.ConvertToInt(dataRow[propInfo.Name]) == 0)
                     {
                         dataRow[propInfo.Name] = string.Empty;// make column as string
@@ -772,12 +772,12 @@ public partial class Export : BasePage
                         }
                         else
                         {
-                            dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                            dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                         }
                     }
                     else
                     {
-                        dataRow[propInfo.Name] = propInfo.GetValue(T, null);
+                        dataRow[propInfo.Name] = propInfo.GetValue(item, null);
                     }
                 }
 
@@ -1041,8 +1041,8 @@ public partial class Export : BasePage
             {
                 try
                 {
-                    FileInfo filenfo = new FileInfo(file);
-                    if (filenfo.IsReadOnly) filenfo.IsReadOnly = false;
+                    FileInfo fileInfo = new FileInfo(file);
+                    if (fileInfo.IsReadOnly) fileInfo.IsReadOnly = false;
                     File.Delete(file);
                 }
                 catch { }
@@ -1134,11 +1134,11 @@ public partial class Export : BasePage
     }
     #endregion
 
-    private void CreateFolder(string fielPath)
+    private void CreateFolder(string folderPath)
     {
-        if (!Directory.Exists(fielPath))
+        if (!Directory.Exists(folderPath))
         {
-            Directory.CreateDirectory(fielPath);
+            Directory.CreateDirectory(folderPath);
         }
     }
 
@@ -1253,13 +1253,13 @@ public partial class Export : BasePage
 
     public string SalaryFolder()
     {
-        string alpTemPath = Server.MapPath("~");
-        string spFileName = alpTemPath + "\\UserFiles";
-        spFileName = spFileName + "\\" + SessionHelper.Current.FinYear + "-"
+        string rootPath = Server.MapPath("~");
+        string salaryPath = rootPath + "\\UserFiles";
+        salaryPath = salaryPath + "\\" + SessionHelper.Current.FinYear + "-"
             + Jalsano.Framework.Common.ConvertToString(Convert.ToInt32(SessionHelper.Current.FinYear) + 1).Substring(2);
-        spFileName = spFileName + "\\" + SessionHelper.Current.SelectedBranchID;
-        spFileName = spFileName + "\\" + "Salary";
-        return spFileName;
+        salaryPath = salaryPath + "\\" + SessionHelper.Current.SelectedBranchID;
+        salaryPath = salaryPath + "\\" + "Salary";
+        return salaryPath;
     }
     #endregion
 }
