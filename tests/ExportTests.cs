@@ -12,7 +12,7 @@ using NPOI.SS.UserModel;
 using Xunit;
 
 /// <summary>
-/// The jobs of Import / Export -> Excel Export, run through the hosted site on the tests' own database, tds_test.
+/// Import / Export -> Excel Export, used through the hosted site on the tests' own database, tds_test.
 /// The session is branch 1, user 1 (not super admin), financial year 2019 unless a test takes another copy of the site.
 /// </summary>
 public class ExportTests
